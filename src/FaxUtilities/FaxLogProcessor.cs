@@ -957,7 +957,7 @@ namespace Com.HP.App.HPFaxUtilities
 				Com.HP.App.HPTools.OSUtils.SetEveryoneFullAccessFileSecurity(sbPersistenceFile.ToString());
 				serializerStream = new FileStream( sbPersistenceFile.ToString(),
 					FileMode.Create, FileAccess.Write, FileShare.None);
-				serializer.Serialize(serializerStream, localFaxLog);
+				serializer.Serialize(serializerStream, new Hashtable(localFaxLog));
 			}
 			catch( SerializationException serE )
 			{

@@ -3,6 +3,7 @@ namespace Com.HP.App.HPFaxUtilities
     using Com.HP.App.Alerts;
     using Com.HP.App.HPAppTools;
     using Com.HP.App.HPTools;
+    using HPDebug = Com.HP.App.HPTools.HPDebug;
     using Com.HP.App.HPToolkit;
     using Com.HP.App.HPToolkit.HPDevice;
     using Com.HP.HPXML;
