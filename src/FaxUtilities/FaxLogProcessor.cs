@@ -859,8 +859,8 @@ namespace Com.HP.App.HPFaxUtilities
 			}
 			else
 			{
-				HandlePendingEntries(fls);
 				fls.LocalFaxLog = GetLocalFaxLog(device.DeviceIdentifier, fls, true);
+				HandlePendingEntries(fls);
 
 				// merge the entries, see if any were sent or received since last time
 				if (deviceFaxLog != null && deviceFaxLog.Count > 0 &&
