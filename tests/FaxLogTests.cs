@@ -94,7 +94,9 @@ namespace HPFaxUtilities.Tests
 			using (Host host = PrinterWithLog(50).Start())
 			{
 				host.FaxLog.SetScrubberLimits(host.Device.PortName, 30, 0);
+				host.Pump(() => false, 0.3);
 				host.FaxLog.SetScrubberLimits(host.Device.PortName, 0, 0);
+				host.Pump(() => false, 0.3);
 				string old = ReceivedData(host, 2, "20260415103000");
 				host.Pump(() => false, 0.5);
 
