@@ -44,29 +44,10 @@ namespace FaxUtilitiesHost
 				return args.Length == 3 ? Import(args[1], args[2]) : 2;
 			}
 
-			// Start as ToolboxFX does.
-			ClientDevice device = new ClientDevice(args[0]);
-			EnumerateClientDeviceList deviceList = new EnumerateClientDeviceList();
-			deviceList.Add(device);
-			InitAlerts alerts = new InitAlerts();
-			StateDevice stateDevice = new StateDevice(device.PortName, device.Printer.Ledm);
-			alerts.GetMasterManager.AddStateDevice(stateDevice);
-			IncomingFaxFactory faxReceive = new IncomingFaxFactory(device);
-			device["FaxReceive"] = faxReceive;
-			FaxLogProcessor faxLog = new FaxLogProcessor();
-			FaxReceiveSettingsModule faxSettings = new FaxReceiveSettingsModule();
-			Hashtable modules = new Hashtable();
-			modules["Enumeration"] = deviceList;
-			modules["Alerts"] = alerts;
-			modules["FaxLogProcessor"] = faxLog;
-			IStartupModule[] started = { faxLog, faxSettings };
-			foreach (IStartupModule module in started)
-			{
-				module.InitializeModule(modules);
-			}
+			ToolboxFXHost host = new ToolboxFXHost(args[0]);
 
-			Func<int> report = Run(args, device, stateDevice, faxLog, faxSettings);
-			RunMessageLoop(device);
+			Func<int> report = Run(args, host);
+			RunMessageLoop(host);
 			int result = report();
 
 			foreach (Form form in Application.OpenForms)
@@ -76,16 +57,16 @@ namespace FaxUtilitiesHost
 					Console.WriteLine("popup: " + form.Text);
 				}
 			}
-			foreach (IStartupModule module in started)
-			{
-				module.ShutDown();
-			}
-			((IDeviceObject)faxReceive).CleanUp();
+			host.ShutDown();
 			return result;
 		}
 
-		static Func<int> Run(string[] args, ClientDevice device, StateDevice stateDevice, FaxLogProcessor faxLog, FaxReceiveSettingsModule faxSettings)
+		static Func<int> Run(string[] args, ToolboxFXHost host)
 		{
+			ClientDevice device = host.Device;
+			StateDevice stateDevice = host.State;
+			FaxLogProcessor faxLog = host.FaxLog;
+			FaxReceiveSettingsModule faxSettings = host.Settings;
 			string error = null;
 			switch (args[1])
 			{
@@ -125,17 +106,8 @@ namespace FaxUtilitiesHost
 				case "settings":
 					if (args.Length > 2 && args[2] != "notify")
 					{
-						FaxReceiveSettings changed = new FaxReceiveSettings(device);
-						changed.FaxForward = args[2] == "forward";
-						changed.FaxForwardNumber = args[2] == "forward" ? args[3] : null;
-						changed.ReceiveToPC = args[2] == "pc";
-						changed.MasterHostID = args[2] == "pc" ? AppUtilities.ComputerName + "_" + device.PortName : null;
-						bool notify = args[args.Length - 1] == "notify";
-						changed.DisplayMsgWhenFaxPrinted = notify;
-						changed.DisplayMsgWhenFaxReceived = notify;
-						changed.DisplayMsgWhenFaxActivity = notify;
-						changed.DisplayMsgWhenFaxUploaded = notify;
-						faxSettings.ChangeFaxSettings(device, changed, null, out error);
+						error = host.ChangeSettings(args[2] == "forward", args[2] == "forward" ? args[3] : null,
+							args[2] == "pc", args[args.Length - 1] == "notify");
 						Console.WriteLine(error == null ? "changed" : "error " + error);
 					}
 					return delegate { return PrintSettings(device, faxSettings); };
@@ -171,13 +143,13 @@ namespace FaxUtilitiesHost
 		}
 
 		/// <summary>Lets timers and popups run: a few seconds, longer while an LEDM printer still holds faxes for this PC.</summary>
-		static void RunMessageLoop(ClientDevice device)
+		static void RunMessageLoop(ToolboxFXHost host)
 		{
 			DateTime start = DateTime.Now;
-			StandInPrinter printer = device.Printer;
+			StandInPrinter printer = host.Device.Printer;
 			while (DateTime.Now - start < TimeSpan.FromSeconds(3) ||
 				(DateTime.Now - start < TimeSpan.FromSeconds(30) && printer.Ledm && printer.UploadEnabled && printer.WaitingFaxes.Count > 0 &&
-				 string.Equals(printer.MasterHost, AppUtilities.ComputerName + "_" + printer.PortName, StringComparison.OrdinalIgnoreCase)))
+				 string.Equals(printer.MasterHost, host.ThisPC, StringComparison.OrdinalIgnoreCase)))
 			{
 				Application.DoEvents();
 				Thread.Sleep(50);

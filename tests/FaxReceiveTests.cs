@@ -17,11 +17,6 @@ namespace HPFaxUtilities.Tests
 	/// <summary>Jobs 10-11: the fax receive settings and receiving faxes to this PC.</summary>
 	public class FaxReceiveTests
 	{
-		private static string ThisPC(Host host)
-		{
-			return AppUtilities.ComputerName + "_" + host.Device.PortName;
-		}
-
 		/// <summary>A printer with two received faxes waiting, one with a sender number, one without.</summary>
 		private static Host PrinterWithFaxes(bool ledm, bool uploadToThisPC, int pages = 2)
 		{
@@ -44,7 +39,7 @@ namespace HPFaxUtilities.Tests
 			{
 				Assert.Null(host.Change(false, null, true, true));
 				Assert.True(host.Saved.UploadEnabled);
-				Assert.Equal(ThisPC(host), host.Saved.MasterHost);
+				Assert.Equal(host.App.ThisPC, host.Saved.MasterHost);
 
 				host.Start();
 				string error;
@@ -52,7 +47,7 @@ namespace HPFaxUtilities.Tests
 
 				Assert.Null(error);
 				Assert.True(settings.ReceiveToPC && settings.DisplayMsgWhenFaxPrinted && settings.DisplayMsgWhenFaxUploaded);
-				Assert.Equal(ThisPC(host), settings.MasterHostID);
+				Assert.Equal(host.App.ThisPC, settings.MasterHostID);
 			}
 		}
 
@@ -97,7 +92,7 @@ namespace HPFaxUtilities.Tests
 				host.Device.Printer.Password = "secret";
 				FaxUploadElementMapper mapper = (FaxUploadElementMapper)((XmlObjectManager)host.Device["XmlObjectManager"]).GetUiElementMapper("FaxUploadElementMapper");
 
-				Assert.Throws<DevicePasswordException>(() => new FaxJobUploadManager(mapper.FaxDocuments[0], host.FaxLog, ThisPC(host), host.Device));
+				Assert.Throws<DevicePasswordException>(() => new FaxJobUploadManager(mapper.FaxDocuments[0], host.FaxLog, host.App.ThisPC, host.Device));
 				Assert.Equal(2, host.Saved.WaitingFaxes[0].Pages.Count);
 			}
 		}

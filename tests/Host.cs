@@ -6,22 +6,23 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Com.HP.App.Alerts;
-using Com.HP.App.HPAppTools;
 using Com.HP.App.HPFaxUtilities;
 using Com.HP.App.HPToolkit.HPDevice;
 using Com.HP.App.HPTools;
+using FaxUtilitiesHost;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace HPFaxUtilities.Tests
 {
-	/// <summary>Plays ToolboxFX's part, as the example host does, on a printer file of the test's own.</summary>
+	/// <summary>Starts the example host's ToolboxFX part on a printer file of the test's own.</summary>
 	public class Host : IDisposable
 	{
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "hpfax-" + Guid.NewGuid().ToString("N"));
 		public readonly string AppName = "HPFaxTests" + Guid.NewGuid().ToString("N");
 		public readonly string PrinterFile;
+		public ToolboxFXHost App;
 		public ClientDevice Device;
 		public StateDevice State;
 		public FaxLogProcessor FaxLog;
@@ -85,22 +86,12 @@ namespace HPFaxUtilities.Tests
 		/// <summary>Starts the modules as ToolboxFX does (a restart when called again).</summary>
 		public Host Start()
 		{
-			Device = new ClientDevice(PrinterFile);
-			EnumerateClientDeviceList deviceList = new EnumerateClientDeviceList();
-			deviceList.Add(Device);
-			InitAlerts alerts = new InitAlerts();
-			State = new StateDevice(Device.PortName, Device.Printer.Ledm);
-			alerts.GetMasterManager.AddStateDevice(State);
-			FaxReceive = new IncomingFaxFactory(Device);
-			Device["FaxReceive"] = FaxReceive;
-			FaxLog = new FaxLogProcessor();
-			Settings = new FaxReceiveSettingsModule();
-			Hashtable modules = new Hashtable();
-			modules["Enumeration"] = deviceList;
-			modules["Alerts"] = alerts;
-			modules["FaxLogProcessor"] = FaxLog;
-			FaxLog.InitializeModule(modules);
-			Settings.InitializeModule(modules);
+			App = new ToolboxFXHost(PrinterFile);
+			Device = App.Device;
+			State = App.State;
+			FaxReceive = App.FaxReceive;
+			FaxLog = App.FaxLog;
+			Settings = App.Settings;
 			return this;
 		}
 
@@ -119,19 +110,9 @@ namespace HPFaxUtilities.Tests
 			}
 		}
 
-		/// <summary>Changes the settings as ToolboxFX's dialog does.</summary>
 		public string Change(bool forward, string number, bool toPC, bool notify)
 		{
-			FaxReceiveSettings changed = new FaxReceiveSettings(Device);
-			changed.FaxForward = forward;
-			changed.FaxForwardNumber = number;
-			changed.ReceiveToPC = toPC;
-			changed.MasterHostID = toPC ? AppUtilities.ComputerName + "_" + Device.PortName : null;
-			changed.DisplayMsgWhenFaxPrinted = changed.DisplayMsgWhenFaxReceived = notify;
-			changed.DisplayMsgWhenFaxActivity = changed.DisplayMsgWhenFaxUploaded = notify;
-			string error;
-			Settings.ChangeFaxSettings(Device, changed, null, out error);
-			return error;
+			return App.ChangeSettings(forward, number, toPC, notify);
 		}
 
 		public void Dispose()

@@ -1,6 +1,7 @@
 // Stand-in for ToolboxFX's application tools Com.HP.App.HPAppTools: reading and writing the printer's
 // dynamic objects, text helpers, error reporting, the scan application's notifier and small windows.
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
@@ -46,17 +47,11 @@ namespace Com.HP.App.HPAppTools
 			error = Unreachable(device);
 			if (error == null)
 			{
-				FaxPhoneBook book = device.Printer.PhoneBook;
-				System.Collections.ArrayList entries = new System.Collections.ArrayList();
-				foreach (SpeedDialEntryType entry in book.SpeedDials)
-				{
-					if (Array.Find(((FaxPhoneBook)elements).SpeedDials, e => e.EntryID == entry.EntryID) == null)
-					{
-						entries.Add(entry);
-					}
-				}
-				entries.AddRange(((FaxPhoneBook)elements).SpeedDials);
-				book.SpeedDials = (SpeedDialEntryType[])entries.ToArray(typeof(SpeedDialEntryType));
+				SpeedDialEntryType[] posted = ((FaxPhoneBook)elements).SpeedDials;
+				List<SpeedDialEntryType> entries = new List<SpeedDialEntryType>(device.Printer.PhoneBook.SpeedDials);
+				entries.RemoveAll(kept => Array.Exists(posted, e => e.EntryID == kept.EntryID));
+				entries.AddRange(posted);
+				device.Printer.PhoneBook.SpeedDials = entries.ToArray();
 				device.Printer.Save();
 			}
 		}
