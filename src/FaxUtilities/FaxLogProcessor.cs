@@ -603,6 +603,7 @@ namespace Com.HP.App.HPFaxUtilities
 			if (update)
 			{
 				IFormatter deserializer = new SoapFormatter();
+				deserializer.Binder = new FaxLogBinder();
 				Stream deserializerStream = null;
 
 				try
@@ -627,6 +628,25 @@ namespace Com.HP.App.HPFaxUtilities
 			}
 
 			return localFaxLog;
+		}
+
+		/// <summary>
+		/// Lets the stored fax log bring back only the types that StoreFaxLogLocally writes.
+		/// </summary>
+		private sealed class FaxLogBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				if (typeName == typeof(Hashtable).FullName)
+				{
+					return typeof(Hashtable);
+				}
+				if (typeName == typeof(FaxLogEntry).FullName)
+				{
+					return typeof(FaxLogEntry);
+				}
+				throw new SerializationException("FaxLogProcessor: " + typeName + " is no part of a fax log.");
+			}
 		}
 
 		/// <summary>
