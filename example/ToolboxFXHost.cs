@@ -13,6 +13,8 @@ namespace FaxUtilitiesHost
 	public class ToolboxFXHost
 	{
 		public readonly ClientDevice Device;
+		public readonly EnumerateClientDeviceList DeviceList = new EnumerateClientDeviceList();
+		public readonly InitAlerts Alerts = new InitAlerts();
 		public readonly StateDevice State;
 		public readonly IncomingFaxFactory FaxReceive;
 		public readonly FaxLogProcessor FaxLog = new FaxLogProcessor();
@@ -21,16 +23,14 @@ namespace FaxUtilitiesHost
 		public ToolboxFXHost(string printerFile)
 		{
 			Device = new ClientDevice(printerFile);
-			EnumerateClientDeviceList deviceList = new EnumerateClientDeviceList();
-			deviceList.Add(Device);
-			InitAlerts alerts = new InitAlerts();
+			DeviceList.Add(Device);
 			State = new StateDevice(Device.PortName, Device.Printer.Ledm);
-			alerts.GetMasterManager.AddStateDevice(State);
+			Alerts.GetMasterManager.AddStateDevice(State);
 			FaxReceive = new IncomingFaxFactory(Device);
 			Device["FaxReceive"] = FaxReceive;
 			Hashtable modules = new Hashtable();
-			modules["Enumeration"] = deviceList;
-			modules["Alerts"] = alerts;
+			modules["Enumeration"] = DeviceList;
+			modules["Alerts"] = Alerts;
 			modules["FaxLogProcessor"] = FaxLog;
 			foreach (IStartupModule module in Modules)
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using Com.HP.App.Alerts;
 using Com.HP.App.HPFaxUtilities;
 using Com.HP.App.HPToolkit.HPDevice;
 using Xunit;
@@ -129,6 +130,13 @@ namespace HPFaxUtilities.Tests
 				string key = host.FaxLog.AddFaxLogEntry(host.Device, pending);
 				Assert.NotNull(host.FaxLog.GetFaxLogEntry(host.Device.PortName, key));
 
+				// The printer's log cannot be read while it holds an entry with no time: the entry is kept.
+				Com.HP.HPXML.Mapper.FaxLogEntry undated = Host.Entry(8, "res_type_send", null, "5558888");
+				host.Device.Printer.FaxLog.Add(undated);
+				Assert.True(host.FaxLog.GetFaxLog(host.Device, true).ContainsKey(key));
+				Assert.Equal("904", host.FaxLog.LastError(host.Device.PortName));
+
+				host.Device.Printer.FaxLog.Remove(undated);
 				Assert.False(host.FaxLog.GetFaxLog(host.Device, true).ContainsKey(key));
 			}
 		}
@@ -145,6 +153,49 @@ namespace HPFaxUtilities.Tests
 
 				Assert.True(host.FaxLog.GetFaxLog(host.Device, false).ContainsKey("20261201120000"));
 				Assert.True(host.FaxLog.IsFaxLogPollingTurnedOn(host.Device.DeviceIdentifier));
+			}
+		}
+
+		[Fact]
+		public void PollingWaitsForTheStatusMonitorOfAPrinterAddedLater()
+		{
+			using (Host host = PrinterWithLog().Start())
+			{
+				StandInPrinter later = Host.Printer();
+				later.PortName = "USB003";
+				for (int start = 1; start <= 2; start++)
+				{
+					if (start == 2)
+					{
+						host.Start();	// its polling and settings are now read from what was kept
+					}
+					ClientDevice device = host.AddPrinter(later);
+					host.FaxLog.SetFaxLogPollingState(device, true);
+					StateDevice state = new StateDevice(later.PortName, false);
+					host.App.Alerts.GetMasterManager.AddStateDevice(state);
+					string timeDate = "2026120" + start + "120000";
+					device.Printer.FaxLog.Add(Host.Entry(start, "res_type_send", timeDate, "5553000"));
+
+					host.Pump(() => { state.ReportFaxLogChanged(); return host.FaxLog.GetFaxLog(device, false).ContainsKey(timeDate); });
+
+					Assert.True(host.FaxLog.GetFaxLog(device, false).ContainsKey(timeDate));
+				}
+			}
+		}
+
+		[Fact]
+		public void ARemovedPrinterLeavesNoScrubberNorLogHandler()
+		{
+			using (Host host = PrinterWithLog().Start())
+			{
+				host.FaxLog.SetFaxLogPollingState(host.Device, true);
+				host.FaxLog.SetScrubberLimits(host.Device.PortName, 30, 0);
+				FaxLogSettings settings = (FaxLogSettings)host.FaxLog[host.Device.PortName];
+
+				host.App.DeviceList.Remove(host.Device.PortName);
+
+				Assert.Null(settings.ScrubberTimer);
+				host.State.ReportFaxLogChanged();
 			}
 		}
 	}

@@ -57,9 +57,19 @@ namespace HPFaxUtilities.Tests
 			using (Host host = PrinterWithFaxes(false, false).Start())
 			{
 				host.Change(false, null, true, true);
+				StringWriter scanAppTasks = new StringWriter();
+				TextWriter standardError = Console.Error;
+				Console.SetError(scanAppTasks);
+				try
+				{
+					host.State.ReportFaxReceivedToPc();
+				}
+				finally
+				{
+					Console.SetError(standardError);
+				}
 
-				host.State.ReportFaxReceivedToPc();
-
+				Assert.Matches(@"/MfpDtf 1 /OutType (JPEG /OutX 120 /OutType2 PDF|PDF /OutType2 JPEG /OutX2 120)", scanAppTasks.ToString());
 				Assert.Empty(host.Saved.WaitingFaxes);
 				FaxLogEntry withNumber = host.FaxLog.GetFaxLogEntry(host.Device.PortName, "20261201103000");
 				FaxLogEntry without = host.FaxLog.GetFaxLogEntry(host.Device.PortName, "20261202080000");
@@ -94,11 +104,28 @@ namespace HPFaxUtilities.Tests
 
 				Assert.Throws<DevicePasswordException>(() => new FaxJobUploadManager(mapper.FaxDocuments[0], host.FaxLog, host.App.ThisPC, host.Device));
 				Assert.Equal(2, host.Saved.WaitingFaxes[0].Pages.Count);
+
+				host.Change(false, null, true, false);
+				using (Timer user = new Timer())
+				{
+					user.Interval = 100;
+					user.Tick += delegate
+					{
+						foreach (PasswordForm asked in Application.OpenForms.OfType<PasswordForm>().ToArray())
+						{
+							asked.Password = "secret";
+							asked.DialogResult = DialogResult.OK;
+						}
+					};
+					user.Start();
+					host.State.ReportFaxReceivedToPc();
+				}
+				Assert.Empty(host.Saved.WaitingFaxes);
 			}
 		}
 
 		[Fact]
-		public void ForwardingWithNoNumberIsTurnedOff()
+		public void ForwardingWithNoNumberOrTurnedOffAtThePrinterIsOff()
 		{
 			using (Host host = new Host(Host.Printer()).Start())
 			{
@@ -107,6 +134,12 @@ namespace HPFaxUtilities.Tests
 
 				host.Change(true, "", false, false);
 				Assert.False(host.Saved.ForwardEnabled);
+
+				host.Change(true, "5551234", false, false);
+				string error;
+				Assert.True(host.Settings.GetFaxSettings(host.Device, out error).FaxForward);
+				host.Device.Printer.ForwardEnabled = false;
+				Assert.False(host.Settings.GetFaxSettings(host.Device, out error).FaxForward);
 			}
 		}
 
@@ -120,6 +153,47 @@ namespace HPFaxUtilities.Tests
 				host.State.ReportFaxPrinted();
 
 				Assert.Contains(Application.OpenForms.OfType<PopupNotification>(), f => f.Text.EndsWith("Fax printed"));
+			}
+		}
+
+		[Fact]
+		public void APrinterAddedAfterTheStartIsFollowed()
+		{
+			using (Host host = new Host(Host.Printer()).Start())
+			{
+				StandInPrinter later = Host.Printer();
+				later.PortName = "USB003";
+				ClientDevice device = host.AddPrinter(later);
+				FaxReceiveSettings notify = new FaxReceiveSettings(device);
+				notify.DisplayMsgWhenFaxPrinted = true;
+				string error;
+				host.Settings.ChangeFaxSettings(device, notify, null, out error);
+				StateDevice state = new StateDevice(later.PortName, false);
+				host.App.Alerts.GetMasterManager.AddStateDevice(state);
+
+				host.Pump(() => { state.ReportFaxPrinted(); return Application.OpenForms.OfType<PopupNotification>().Any(); });
+				Assert.Contains(Application.OpenForms.OfType<PopupNotification>(), f => f.Text.EndsWith("Fax printed"));
+
+				// Forwarding turned on at the printer while it was away is seen when it comes back.
+				XmlObjectManager xom = (XmlObjectManager)device["XmlObjectManager"];
+				xom.SetConnected(false);
+				device.Printer.ForwardEnabled = true;
+				device.Printer.ForwardNumber = "5551234";
+				xom.SetConnected(true);
+				Assert.True(((FaxReceiveSettings)host.Settings[later.PortName]).FaxForward);
+			}
+		}
+
+		[Fact]
+		public void APrinterWithFaxOffDisconnectsQuietly()
+		{
+			StandInPrinter printer = Host.Printer();
+			printer.FaxEnabled = false;
+			using (Host host = new Host(printer).Start())
+			{
+				((XmlObjectManager)host.Device["XmlObjectManager"]).SetConnected(false);
+
+				Assert.False(host.Saved.Connected);
 			}
 		}
 

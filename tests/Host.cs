@@ -83,6 +83,17 @@ namespace HPFaxUtilities.Tests
 			return fax;
 		}
 
+		/// <summary>A printer found after the start, as ToolboxFX adds it; its status monitor comes later.</summary>
+		public ClientDevice AddPrinter(StandInPrinter printer)
+		{
+			printer.FileName = Path.Combine(Folder, printer.PortName + ".xml");
+			printer.Save();
+			ClientDevice device = new ClientDevice(printer.FileName);
+			device["FaxReceive"] = new IncomingFaxFactory(device);
+			App.DeviceList.Add(device);
+			return device;
+		}
+
 		/// <summary>Starts the modules as ToolboxFX does (a restart when called again).</summary>
 		public Host Start()
 		{

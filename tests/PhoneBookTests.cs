@@ -70,7 +70,7 @@ namespace HPFaxUtilities.Tests
 					"<UserInformation><FaxCompanyName>Example Ltd</FaxCompanyName></UserInformation>" +
 					"<FaxLine><DedicatedFaxLineUsed>true</DedicatedFaxLineUsed></FaxLine>" +
 					"<FaxOptions><RingsToAnswer>5</RingsToAnswer><Redial><OnBusy>1</OnBusy></Redial><LineMonitorVolume>2</LineMonitorVolume></FaxOptions>" +
-					"<Date><Year>2026</Year></Date></FaxSetupWizard>";
+					"<Date><DateFormat>2</DateFormat><Year>2026</Year></Date></FaxSetupWizard>";
 
 				Assert.Null(new FaxSetupWizardSetter().SetElements(host.Device, xml));
 				var values = host.Saved.Configuration.ToDictionary(v => v.Name, v => v.Value);
@@ -80,6 +80,7 @@ namespace HPFaxUtilities.Tests
 				Assert.Equal("1", values["RedialOnBusy"]);
 				Assert.Equal("5", values["RingsToAnswer"]);
 				Assert.Equal("2", values["LineMonitorVolume"]);
+				Assert.Equal("2", values["DateFormat"]);
 				Assert.Equal("2026", values["Year"]);
 			}
 		}

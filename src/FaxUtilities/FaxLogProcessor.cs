@@ -275,11 +275,35 @@ namespace Com.HP.App.HPFaxUtilities
 		{
 			try
 			{
+				ReleaseDevice(e.PortName);
 				Remove(e.PortName);
 			}
 			catch (Exception err)
 			{
 				Com.HP.App.HPTools.HPDebug.DebugOutput.WriteLine("FaxLogProcessor.OnRemoveDevice() Exception occurred: {0}", 1, err.Message);
+			}
+		}
+
+		/// <summary>
+		/// Stops the device's scrubber and fax log notifications; the persisted limits and polling
+		/// state start them again when the device is processed anew.
+		/// </summary>
+		/// <param name="devRef">Address of the device.</param>
+		private void ReleaseDevice(string devRef)
+		{
+			FaxLogSettings fls = GetSettings(devRef);
+			if (fls != null)
+			{
+				StopLogDataScrubber(fls);
+				if (fls.RegisteredForFaxLogNotifications)
+				{
+					Com.HP.App.Alerts.StateDevice stateDev = _alertsModule.GetMasterManager.GetStateDevice(devRef);
+					if (stateDev != null)
+					{
+						stateDev.FaxLogChangedEvent -=new Com.HP.App.Alerts.StateDevice.FaxLogChangedEventHandler(this.OnFaxLogChangedEvent);
+					}
+					fls.RegisteredForFaxLogNotifications = false;
+				}
 			}
 		}
 
@@ -337,7 +361,7 @@ namespace Com.HP.App.HPFaxUtilities
 				Com.HP.App.Alerts.StateDevice stateDev = mgr.GetStateDevice(device.PortName);
 				if (stateDev == null)
 				{
-					fls.CreateStateDeviceTimer(this, mgr);
+					fls.CreateStateDeviceTimer(this, mgr, device);
 				}
 				else
 				{
@@ -846,6 +870,7 @@ namespace Com.HP.App.HPFaxUtilities
 				catch( Exception e )
 				{
 					faxLog = Hashtable.Synchronized(new Hashtable());
+					fls.LastError = "904";
 					Com.HP.App.HPTools.HPDebug.DebugOutput
 						.WriteLine("FaxLogProcessor: GetDeviceFaxLog(), Exception: {0}", 1, e.Message);
 				}

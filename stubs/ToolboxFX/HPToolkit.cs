@@ -117,6 +117,15 @@ namespace Com.HP.App.HPToolkit.HPDevice
 				ClientEnumerationAdditionEvent(this, new DevEnumEventArgs(device.PortName));
 			}
 		}
+
+		public void Remove(string portName)
+		{
+			_devices.Remove(portName);
+			if (ClientEnumerationRemoveEvent != null)
+			{
+				ClientEnumerationRemoveEvent(this, new DevEnumEventArgs(portName));
+			}
+		}
 	}
 }
 

@@ -110,6 +110,7 @@ namespace Com.HP.App.HPFaxUtilities
                 .Append(filePrefix)                         .Append('.')
                 .Append(format)                             .Append('"')
 				.Append(" /MfpDtf 1");
+			cmdLineConOpt.Append(' ').Append(sb.ToString().TrimEnd());
 
 			if (format.ToLower().Equals("pdf"))
 			{

@@ -152,10 +152,11 @@ namespace Com.HP.App.HPFaxUtilities
 
 		#endregion Accessors
 
-        public void CreateStateDeviceTimer(FaxLogProcessor flp, StateManager sm)
+        public void CreateStateDeviceTimer(FaxLogProcessor flp, StateManager sm, ClientDevice device)
         {
-            if (_stateDevTimer != null)
+            if (_stateDevTimer == null)
             {
+                _device = device;
                 _flp = flp;
                 _sm = sm;
 

@@ -255,6 +255,7 @@ namespace Com.HP.App.HPFaxUtilities
 			nameValues["AutoLogPrinting"] = (autoLogPrinting ? "1" : "0");
 			nameValues["IncludeFirstPage"] = (includeFirstPage ? "1" : "0");
 			nameValues["T30TraceOptions"] = t30TraceOptions.ToString();
+			nameValues["DateFormat"] = dateFormat.ToString();
 			nameValues["Year"] = year.ToString();
 			nameValues["Month"] = month.ToString();
 			nameValues["Day"] = day.ToString();

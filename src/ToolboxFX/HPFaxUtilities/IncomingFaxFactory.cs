@@ -390,13 +390,17 @@ namespace Com.HP.App.HPFaxUtilities {
 				}
 				catch (DevicePasswordException ex) {
 					DebugOutput.WriteLine("IncomingFaxFactory: StartFaxUpload({0}), password exception: {1}", DebugBitConstants.SYSTEM_COMPONENTRY, _theDevice.PortName, ex.Message);
-					_faxUploadTimer.Enabled = false;
+					if (_faxUploadTimer != null) {
+						_faxUploadTimer.Enabled = false;
+					}
 					validPassword = false;
 					PasswordForm pForm = new PasswordForm(_theDevice);
 					pForm.Password = xom.Password;
 					if (pForm.ShowDialog() == DialogResult.OK) {
 						xom.Password = pForm.Password;
-						_faxUploadTimer.Enabled = true;
+						if (_faxUploadTimer != null) {
+							_faxUploadTimer.Enabled = true;
+						}
 					} else {
 						// User canceled out of device password, return null and bail out.
 						return null;

@@ -244,7 +244,7 @@ namespace Com.HP.App.HPFaxUtilities
 		/// <param name="sm">The StateManager used to obtain the StateDevice.</param>
 		public void CreateStateDeviceTimer(FaxReceiveSettingsModule frsm, StateManager sm)
 		{
-			if (_stateDevTimer != null)
+			if (_stateDevTimer == null)
 			{
 				_sm = sm;
 				_frsm = frsm;

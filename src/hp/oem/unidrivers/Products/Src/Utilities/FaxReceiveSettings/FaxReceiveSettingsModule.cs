@@ -91,6 +91,7 @@ namespace Com.HP.App.HPFaxUtilities
                 ClientDevice device = _deviceList[e.PortName];
                 Hashtable allSettings = GetAllDeviceSettings();
                 FaxReceiveSettings frs = (FaxReceiveSettings)allSettings[device.PortName];
+                RegisterForDeviceCommunicationChanges(device);
                 ProcessDevice(device, frs);
             }
             catch(Exception ex)
@@ -244,6 +245,10 @@ namespace Com.HP.App.HPFaxUtilities
 
             Hashtable allSettings = GetAllDeviceSettings();
             FaxReceiveSettings frs = (FaxReceiveSettings)allSettings[xom.Device.PortName];
+            if (frs == null)
+            {
+                return;
+            }
             frs.ReceiveToPC = false;
             frs.MasterHostID = null;
             SetFaxUploadPollingState(xom.Device, frs);
@@ -392,6 +397,11 @@ namespace Com.HP.App.HPFaxUtilities
                             {
                                 frs.FaxForward = true;
                                 frs.FaxForwardNumber = mapper.FaxForwardNumber;
+                            }
+                            else
+                            {
+                                frs.FaxForward = false;
+                                frs.FaxForwardNumber = null;
                             }
                             
                             if (mapper.IsFaxUploadSupported)
