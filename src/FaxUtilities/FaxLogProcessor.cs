@@ -86,6 +86,11 @@ namespace Com.HP.App.HPFaxUtilities
 		/// </summary>
 		public void ShutDown()
 		{
+			UnregisterForEnumChanges();
+			foreach (string devAddress in Keys)
+			{
+				ReleaseDevice(devAddress);
+			}
 			_disposed = true;
 		}
 
@@ -497,7 +502,7 @@ namespace Com.HP.App.HPFaxUtilities
 				Com.HP.App.HPTools.HPDebug.DebugOutput.WriteLine("FaxLogProcessor.AddFaxLogEntry({0}), logEntry ID, {1}, not found in cached device fax log or refreshed device fax log.  creating dummy entry.", 3,
 					device.PortName, logEntry.DeviceFaxLogID);
 
-				logEntry.TimeDate = DateTime.Now.ToString("yyyyMMddhhmmss");
+				logEntry.TimeDate = DateTime.Now.ToString("yyyyMMddHHmmss");
 				fls.LocalFaxLog[logEntry.TimeDate] = logEntry;
 				StoreFaxLogLocally(device.DeviceIdentifier, fls.LocalFaxLog);
 				result = logEntry.TimeDate;

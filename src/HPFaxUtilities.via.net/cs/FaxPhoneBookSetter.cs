@@ -33,6 +33,7 @@ namespace Com.HP.App.HPFaxUtilities
 
 		public string SetElements(ClientDevice device, string elements)
 		{
+			_lastError = null;
 			SetPhoneBookObject( device, elements );
 			return _lastError;
 		}

@@ -161,6 +161,10 @@ namespace Com.HP.App.HPFaxUtilities
 				string recordNumKey						= record.Substring(index);
 				int startFaxValue						= recordNumKey.IndexOf(fieldValueSep);
 				int endFaxValue							= recordNumKey.IndexOf(endOfFaxValue);					
+				if (endFaxValue == -1)
+				{
+					endFaxValue							= recordNumKey.Length - 1;	// the last line has no terminator.
+				}
 				string faxNumber						= recordNumKey.Substring(startFaxValue+1, endFaxValue-startFaxValue);
 
 				// Trim white space from beginning and end of fax number

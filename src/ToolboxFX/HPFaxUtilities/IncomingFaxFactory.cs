@@ -226,13 +226,16 @@ namespace Com.HP.App.HPFaxUtilities {
 			get {
 				Process[] currentProcesses = Process.GetProcessesByName("HPTLBXFX"); // HP ToolboxFX AppID
 				Process currentProcess = Process.GetCurrentProcess();
+				bool precedence = false;
 				foreach (Process proc in currentProcesses) {
 					if (currentProcess.SessionId > proc.SessionId) {
-						return true;
+						precedence = true;
 					}
+					proc.Dispose();
 				}
+				currentProcess.Dispose();
 				
-				return false;
+				return precedence;
 			}
 		}
 
@@ -517,6 +520,7 @@ namespace Com.HP.App.HPFaxUtilities {
 				FileStream myStream = new FileStream(BMPName, FileMode.Open, FileAccess.Read, FileShare.Read);
 				byte[] myBuffer = new byte[myStream.Length];
 				myStream.Read(myBuffer, 0, Convert.ToInt32(myStream.Length));
+				myStream.Close();
 				ImageConverter imgConverter = new ImageConverter();
 				BMPFormImg = (Bitmap)imgConverter.ConvertFrom(myBuffer);
 

@@ -762,6 +762,7 @@ namespace Com.HP.App.HPFaxUtilities
                 FileStream fileStream = new FileStream(image, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                 byte[] myBytes = new byte[fileStream.Length];
                 fileStream.Read(myBytes, 0, Convert.ToInt32(fileStream.Length));
+                fileStream.Close();
                 ImageConverter icon = new ImageConverter();
                 bm = (Bitmap)icon.ConvertFrom(myBytes);
 
