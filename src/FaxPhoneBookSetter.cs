@@ -76,14 +76,14 @@ namespace Com.HP.App.HPFaxUtilities
 			xtr.XmlResolver = null;
 
 			Assembly pls = Assembly.Load( "PLSDMXMLObjects" );
-			Type fswType = pls.GetType( "Com.HP.HPXML.PLSXML.FaxPhoneBook", true, true );
-			XmlSerializer serializer = new XmlSerializer(fswType);
-			FaxPhoneBook fswValues = (FaxPhoneBook) serializer.Deserialize( xtr );
+			Type phoneBookType = pls.GetType( "Com.HP.HPXML.PLSXML.FaxPhoneBook", true, true );
+			XmlSerializer serializer = new XmlSerializer(phoneBookType);
+			FaxPhoneBook phoneBook = (FaxPhoneBook) serializer.Deserialize( xtr );
 			ArrayList individuals = new ArrayList();
 			ArrayList groups = new ArrayList();
-			if ( fswValues != null )
+			if ( phoneBook != null )
 			{
-				foreach ( SpeedDialEntryType et in fswValues.SpeedDials )
+				foreach ( SpeedDialEntryType et in phoneBook.SpeedDials )
 				{
 					if ( et.Group )
 					{
@@ -124,15 +124,15 @@ namespace Com.HP.App.HPFaxUtilities
 			if ( _lastError == null && groups.Count > 0 )
 			{
 				FaxPhoneBook fpbGroups = new FaxPhoneBook();
-				SpeedDialEntryType[] indEntries = new SpeedDialEntryType[ groups.Count ];
+				SpeedDialEntryType[] grpEntries = new SpeedDialEntryType[ groups.Count ];
 				object[] allObjs = groups.ToArray();
 				int i = 0;
 				foreach( SpeedDialEntryType et in allObjs )
 				{
-					indEntries[i] = et;
+					grpEntries[i] = et;
 					++i;
 				}
-				fpbGroups.SpeedDials = indEntries;
+				fpbGroups.SpeedDials = grpEntries;
 				int timeOut = (int)Preferences.GetValue("PhoneBookConnectionTimeout");
 				AppUtilities.SetDynamicXMLElements(device, fpbGroups, 
 					timeOut, ref _lastError); 

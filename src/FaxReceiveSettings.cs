@@ -228,8 +228,8 @@ namespace Com.HP.App.HPFaxUtilities
 			{
 				if (_device != null)
 				{
-					HPXML.XmlObjectManager xomOfTypeLedm = (HPXML.XmlObjectManager)_device["XmlObjectManager"];
-					if (xomOfTypeLedm is HPXML.DD.LEDMObjects.LedmXmlObjectManager)
+					HPXML.XmlObjectManager xom = (HPXML.XmlObjectManager)_device["XmlObjectManager"];
+					if (xom is HPXML.DD.LEDMObjects.LedmXmlObjectManager)
 						return true;
 				}
 				return false;

@@ -36,9 +36,9 @@ namespace Com.HP.App.HPFaxUtilities
 		}
 		
 		
-		private void SetFSWObject( ClientDevice device, string pbXml )
+		private void SetFSWObject( ClientDevice device, string fswXml )
 		{
-			XmlTextReader xtr = new XmlTextReader( (TextReader)new StringReader(pbXml) );
+			XmlTextReader xtr = new XmlTextReader( (TextReader)new StringReader(fswXml) );
 			xtr.XmlResolver = null;
 			XmlSerializer serializer = new XmlSerializer(new FaxSetupWizard().GetType());
 			FaxSetupWizard fswValues = (FaxSetupWizard) serializer.Deserialize( xtr );

@@ -72,17 +72,17 @@ namespace Com.HP.App.HPFaxUtilities
 		} 
 
         /// <summary>
-        /// Extracts the Entry Name, Fax Number, Default Site and Overwrite flag from the lineRecord string passed in.
+        /// Extracts the Speed Dial number, Entry Name, Fax Number (a group's member list) and Group flag from the lineRecord string passed in.
         /// </summary>
         /// <param name="lineRecord">The record to be parsed.</param>
         protected override void SetPhoneBookEntries(string lineRecord)
         {
-			string entryName = GetToken(0, lineRecord);
-			string entryNumber = GetToken(1, lineRecord);
-			string defaultSite = GetToken(2, lineRecord);
-			bool overwrite = Convert.ToBoolean(GetToken(3, lineRecord));
+			string speedDialNumber = GetToken(0, lineRecord);
+			string entryName = GetToken(1, lineRecord);
+			string faxNumber = GetToken(2, lineRecord);
+			bool isGroup = Convert.ToBoolean(GetToken(3, lineRecord));
 
-			AddPhoneBookEntry(entryName, entryNumber, defaultSite, overwrite);
+			AddPhoneBookEntry(speedDialNumber, entryName, faxNumber, isGroup);
         }
 
 		protected string GetToken(int delimiterIndex, string lineRecord)
