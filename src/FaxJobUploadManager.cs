@@ -121,7 +121,7 @@ namespace Com.HP.App.HPFaxUtilities
 				{
 					if ((e as DevicePasswordException) != null)
 					{
-						throw (DevicePasswordException)e;
+						throw e;
 					}
 					DebugOutput.WriteLine("FaxJobUploadManager.StoreFaxDocument(): Could not save fax: {0}\n{1}", 
 										  DbgDetail.NORMAL, 
@@ -158,8 +158,7 @@ namespace Com.HP.App.HPFaxUtilities
 		#region .......... ConvertFaxImage *** PROTECTED *************************************************************
 		protected void ConvertFaxImage( string fileReference )
 		{
-			XmlObjectManager xmlObjectManager = (XmlObjectManager) 
-			((Device)_theDevice)["XmlObjectManager"];
+			XmlObjectManager xmlObjectManager = (XmlObjectManager)_theDevice["XmlObjectManager"];
 
 			LedmXmlObjectManager ledmXmlObjectManager =
 				xmlObjectManager as LedmXmlObjectManager;

@@ -289,7 +289,7 @@ namespace Com.HP.App.HPFaxUtilities
 						counter++;
 					}
 
-					aToChar = ((int) tempVal).ToString("X").ToCharArray();
+					aToChar = tempVal.ToString("X").ToCharArray();
 				}
 				else
 				{

@@ -72,7 +72,7 @@ namespace Com.HP.App.HPFaxUtilities
 
 		private void SetPhoneBookObject( ClientDevice device, string pbXml )
 		{
-			XmlTextReader xtr = new XmlTextReader( (TextReader)new StringReader(pbXml) );
+			XmlTextReader xtr = new XmlTextReader( new StringReader(pbXml) );
 			xtr.XmlResolver = null;
 
 			Assembly pls = Assembly.Load( "PLSDMXMLObjects" );

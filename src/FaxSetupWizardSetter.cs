@@ -38,7 +38,7 @@ namespace Com.HP.App.HPFaxUtilities
 		
 		private void SetFSWObject( ClientDevice device, string fswXml )
 		{
-			XmlTextReader xtr = new XmlTextReader( (TextReader)new StringReader(fswXml) );
+			XmlTextReader xtr = new XmlTextReader( new StringReader(fswXml) );
 			xtr.XmlResolver = null;
 			XmlSerializer serializer = new XmlSerializer(new FaxSetupWizard().GetType());
 			FaxSetupWizard fswValues = (FaxSetupWizard) serializer.Deserialize( xtr );
