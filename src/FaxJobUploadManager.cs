@@ -217,12 +217,7 @@ namespace Com.HP.App.HPFaxUtilities
 
 		protected NameValueCollection LoadFormatsFile()
 		{
-			string prodsDir = 	
-				(string) ( HPTools.Preferences.GetValue("ProductsDirectory"));
-			NameValueCollection retValue = 
-				AppUtilities.ReadEmbeddedKeyValueFile ( "HPFaxUtilities", "HPFaxUtilities.fileConversionTable.txt" );
-
-			return retValue;
+			return AppUtilities.ReadEmbeddedKeyValueFile ( "HPFaxUtilities", "HPFaxUtilities.fileConversionTable.txt" );
 		}
 		#endregion
 

@@ -1072,7 +1072,6 @@ namespace Com.HP.App.HPFaxUtilities
 		/// <param name="numBytes">Maximum number of bytes to hold on to in the Fax data folder.</param>
 		public void SetScrubberLimits(string devRef, int numDays, int numBytes)
 		{
-			DeviceAPI.ClientDevice dev = _deviceList[devRef];
 			FaxLogSettings fls = GetSettings(devRef);
 			ScrubberLimits scrubLimits = new ScrubberLimits(numDays, numBytes);
 

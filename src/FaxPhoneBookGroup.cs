@@ -156,8 +156,7 @@ namespace Com.HP.App.HPFaxUtilities
     
     	public void RemoveEntryFromGroup(int index)
 		{
-			int tempToUse = ~BitMask(index);
-			_groupEntries[ByteNum(index)] &= (byte) tempToUse;
+			_groupEntries[ByteNum(index)] &= (byte)~BitMask(index);
 		}
 
 		public void RemoveAllEntriesFromGroup()

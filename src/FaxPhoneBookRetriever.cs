@@ -78,11 +78,9 @@ namespace Com.HP.App.HPFaxUtilities
 					sb.Append("~1~");
 
 					FaxPhoneBookGroup group = new FaxPhoneBookGroup(speedDialEntryType.GroupEntries);
-                    string groupEntries = String.Empty;
-                    groupEntries = group.GetGroupEntriesString();
 
                     // Append the group entries to a string.
-					sb.Append(groupEntries);
+					sb.Append(group.GetGroupEntriesString());
 				}
                 else
                 {

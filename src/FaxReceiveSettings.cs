@@ -283,29 +283,17 @@ namespace Com.HP.App.HPFaxUtilities
 
 		public override string ToString()
 		{
-			string retVal;
-
-			string system_receiveTopcSupported = _receiveToPCSupported.ToString();
-			string system_receiveTopc = _receiveToPC.ToString();
-			string system_faxForward = _faxForward.ToString();
-			string notify_displayMsgWhenFaxPrinted = _displayMsgWhenFaxPrinted.ToString();
-			string notify_displayMsgWhenFaxReceived = _displayMsgWhenFaxReceived.ToString();
-			string notify_displayMsgWhenFaxActivity = _displayMsgWhenFaxActivity.ToString();
-			string notify_displayMsgWhenFaxUploaded = _displayMsgWhenFaxUploaded.ToString();
-
-			retVal = new StringBuilder().Append("FaxReceiveSettings => ")
-										.Append("receiveToPCSupported = ").Append(system_receiveTopcSupported)
-										.Append("receiveToPC = ").Append(system_receiveTopc)
-										.Append("; faxForward = ").Append(system_faxForward)
+			return new StringBuilder().Append("FaxReceiveSettings => ")
+										.Append("receiveToPCSupported = ").Append(_receiveToPCSupported)
+										.Append("receiveToPC = ").Append(_receiveToPC)
+										.Append("; faxForward = ").Append(_faxForward)
 										.Append("; faxForwardNumber = ").Append(_faxForwardNumber)
 										.Append("; masterHostID = ").Append(_masterHostID)
-										.Append("; displayMsgWhenFaxPrinted = ").Append(notify_displayMsgWhenFaxPrinted)
-										.Append("; displayMsgWhenFaxReceived = ").Append(notify_displayMsgWhenFaxReceived)
-										.Append("; displayMsgWhenFaxActivity = ").Append(notify_displayMsgWhenFaxActivity)
-										.Append("; displayMsgWhenFaxUploaded = ").Append(notify_displayMsgWhenFaxUploaded)
+										.Append("; displayMsgWhenFaxPrinted = ").Append(_displayMsgWhenFaxPrinted)
+										.Append("; displayMsgWhenFaxReceived = ").Append(_displayMsgWhenFaxReceived)
+										.Append("; displayMsgWhenFaxActivity = ").Append(_displayMsgWhenFaxActivity)
+										.Append("; displayMsgWhenFaxUploaded = ").Append(_displayMsgWhenFaxUploaded)
 										.ToString();
-
-			return retVal;
 		}
 
 		public Version Version
