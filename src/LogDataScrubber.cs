@@ -139,8 +139,7 @@ namespace Com.HP.App.HPFaxUtilities
 		private void HandleNumberOfDaysToDelete(FaxLogEntry faxLogEntry)
 		{
 			// Calculate the Ticks per day.
-			// 86400000 milliseconds in a day * 10000 ticks per millisecond
-			long ticksPerDay = 864000000000;
+			long ticksPerDay = TimeSpan.TicksPerDay;
 
 			// Obtain the TimeDate value minus the time portion.  Use 8 chars to specify that.
 			string timeDate = faxLogEntry.TimeDate.Substring(0, 8);
