@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HPFaxUtilities.Tests
 {
-	/// <summary>Jobs 8-9: the fax log and the clean-up of old received fax data.</summary>
+	/// <summary>The fax log and the clean-up of old received fax data.</summary>
 	public class FaxLogTests
 	{
 		private static readonly string Today = DateTime.Now.ToString("yyyyMMdd") + "080000";

@@ -14,7 +14,7 @@ using FaxLogEntry = Com.HP.App.HPFaxUtilities.FaxLogEntry;
 
 namespace HPFaxUtilities.Tests
 {
-	/// <summary>Jobs 10-11: the fax receive settings and receiving faxes to this PC.</summary>
+	/// <summary>The fax receive settings and receiving faxes to this PC.</summary>
 	public class FaxReceiveTests
 	{
 		/// <summary>A printer with two received faxes waiting, one with a sender number, one without.</summary>

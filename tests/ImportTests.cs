@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HPFaxUtilities.Tests
 {
-	/// <summary>Jobs 1-4: importing phone books, as ToolboxFX's import page does.</summary>
+	/// <summary>Importing phone books, as ToolboxFX's import page does.</summary>
 	public class ImportTests : IDisposable
 	{
 		private readonly string _file = Path.GetTempFileName();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HPFaxUtilities.Tests
 {
-	/// <summary>Jobs 5-7: saving the printer's phone book, restoring it, restoring the fax set-up wizard settings.</summary>
+	/// <summary>Saving the printer's phone book, restoring it, restoring the fax set-up wizard settings.</summary>
 	public class PhoneBookTests
 	{
 		private static readonly string Group129 = "C08" + new string('0', 97);
