@@ -38,7 +38,6 @@ namespace FaxUtilitiesHost
 			Preferences.SetValue("AppName", "FaxUtilitiesHost");
 			Preferences.SetValue("PhoneBookConnectionTimeout", 30);
 			Preferences.SetValue("ScanAppName", "HP Scan");
-			Preferences.SetValue("ProductsDirectory", AppDomain.CurrentDomain.BaseDirectory);
 			if (args[0] == "import")
 			{
 				return args.Length == 3 ? Import(args[1], args[2]) : 2;
